@@ -44,13 +44,13 @@ namespace dalnevo
             routes.MapRoute(
                 "indexHot",                                                // Route name
                 "hot/",                           // URL with parameters
-                new { controller = "Home", action = "Index",order=2} // Parameter defaults
+                new { controller = "Home", action = "Index",qType = 2} // Parameter defaults
             );
 
             routes.MapRoute(
                 "indexNew",                                                // Route name
                 "new/",                           // URL with parameters
-                new { controller = "Home", action = "Index", order = 0 } // Parameter defaults
+                new { controller = "Home", action = "Index", qType = 0 } // Parameter defaults
             );
 
 
@@ -79,25 +79,30 @@ namespace dalnevo
             routes.MapRoute(
                 "tagList/new",                                                // Route name
                 "tag/{tag}/new",                           // URL with parameters
-                new { controller = "Home", action = "getListBytag", tag = UrlParameter.Optional, order = 0 } // Parameter defaults
+                new { controller = "Home", action = "getListBytag", tag = UrlParameter.Optional, qType = 0 } // Parameter defaults
             );
             routes.MapRoute(
                 "tagList/new/page",                                                // Route name
                 "tag/{tag}/new/page/{page}",                           // URL with parameters
-                new { controller = "Home", action = "getListBytag", tag = UrlParameter.Optional, order = 0, page = UrlParameter.Optional } // Parameter defaults
+                new { controller = "Home", action = "getListBytag", tag = UrlParameter.Optional, qType = 0, page = UrlParameter.Optional } // Parameter defaults
             );
 
             routes.MapRoute(
                 "tagList/hot",                                                // Route name
                 "tag/{tag}/hot",                           // URL with parameters
-                new { controller = "Home", action = "getListBytag", tag = UrlParameter.Optional, order = 2 } // Parameter defaults
+                new { controller = "Home", action = "getListBytag", tag = UrlParameter.Optional, qType = 2 } // Parameter defaults
             );
             routes.MapRoute(
                 "tagList/hot/page",                                                // Route name
                 "tag/{tag}/hot/page/{page}",                           // URL with parameters
-                new { controller = "Home", action = "getListBytag", tag = UrlParameter.Optional, order = 2,page = UrlParameter.Optional } // Parameter defaults
+                new { controller = "Home", action = "getListBytag", tag = UrlParameter.Optional, qType = 2,page = UrlParameter.Optional } // Parameter defaults
             );
 
+            routes.MapRoute(
+                "showHtml",                                                // Route name
+                "{query}/{Id}.html",                           // URL with parameters
+                new { controller = "Home", action = "getArticleById" }  // Parameter defaults
+            );
             routes.MapRoute(
                 "category",                                                // Route name
                 "{query}/",                           // URL with parameters
@@ -106,12 +111,12 @@ namespace dalnevo
             routes.MapRoute(
                 "categoryHot",                                                // Route name
                 "{query}/hot",                           // URL with parameters
-                new { controller = "Home", action = "Index", query = UrlParameter.Optional,order = 2} // Parameter defaults
+                new { controller = "Home", action = "Index", query = UrlParameter.Optional,qType = 2} // Parameter defaults
             );
             routes.MapRoute(
                 "categoryNew",                                                // Route name
                 "{query}/new",                           // URL with parameters
-                new { controller = "Home", action = "Index", query = UrlParameter.Optional, order = 0 } // Parameter defaults
+                new { controller = "Home", action = "Index", query = UrlParameter.Optional, qType = 0 } // Parameter defaults
             );
 
 
@@ -125,12 +130,12 @@ namespace dalnevo
             routes.MapRoute(
                 "categoryPagerHot",                                                // Route name
                 "{query}/hot/page/{page}",                           // URL with parameters
-                new { controller = "Home", action = "Index", query = UrlParameter.Optional, page = UrlParameter.Optional,order = 2} // Parameter defaults
+                new { controller = "Home", action = "Index", query = UrlParameter.Optional, page = UrlParameter.Optional,qType = 2} // Parameter defaults
             );
             routes.MapRoute(
                 "categoryPagerNew",                                                // Route name
                 "{query}/new/page/{page}",                           // URL with parameters
-                new { controller = "Home", action = "Index", query = UrlParameter.Optional, page = UrlParameter.Optional, order = 0 } // Parameter defaults
+                new { controller = "Home", action = "Index", query = UrlParameter.Optional, page = UrlParameter.Optional, qType = 0 } // Parameter defaults
             );
 
             routes.MapRoute(

@@ -1,0 +1,8 @@
+namespace Model
+{
+    public class userType
+    {
+        public int Id { get; set; }
+        public string TypeName { get; set; }
+    }
+}

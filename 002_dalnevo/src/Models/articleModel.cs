@@ -1,0 +1,19 @@
+namespace dalnevo.Models
+{
+    public class articleModel
+    {
+        public int Id { get; set; }
+        public string articleTitle { get; set; }
+        public string articleText { get; set; }
+        public string articleSummary { get; set; }
+        public int articleCategoryId { get; set; }
+        public string articleAuthorName { get; set; }
+        public string articleFrom { get; set; }
+        public string articleThumbnails { get; set; }
+        public string createTime { get; set; }
+        public bool isShow { get; set; }
+        public bool isTop { get; set; }
+        public int states { get; set; }
+        public int Hits { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace dalnevo.Models
+{
+    public class qqOpenID
+    {
+        public string openid { get; set; }
+    }
+}
