@@ -7,6 +7,8 @@ top=$(cd "$(dirname "$0")" && pwd)
 web=$top/002_dalnevo/src
 run=$top/.run
 PORT=${PORT:-8080}
+FCGI=${FCGI:-9000}
+QQ=${QQ:-8081}
 
 for p in "$run"/*.pid; do
   [ -f "$p" ] && kill "$(cat "$p")" 2>/dev/null || true
@@ -33,7 +35,7 @@ http {
     listen 127.0.0.1:$PORT;
     root $web;
     location / {
-      fastcgi_pass 127.0.0.1:9000;
+      fastcgi_pass 127.0.0.1:$FCGI;
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";
       fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
@@ -42,7 +44,7 @@ http {
 }
 CONF
 
-nohup fastcgi-mono-server4 /applications=/:"$web"/ /socket=tcp:127.0.0.1:9000 > "$run/mono.log" 2>&1 &
+nohup fastcgi-mono-server4 /applications=/:"$web"/ /socket=tcp:127.0.0.1:$FCGI > "$run/mono.log" 2>&1 &
 echo $! > "$run/mono.pid"
 nohup nginx -c "$run/nginx.conf" > /dev/null 2>&1 &
 nohup mono "$top/stubs/QqStub/bin/QqStub.exe" http://127.0.0.1:8081/ > "$run/qq.log" 2>&1 &

@@ -27,7 +27,7 @@ namespace dalnevo.Tests
     public class Site
     {
         public static readonly string Src = FindSrc();
-        public static readonly string Root = Path.Combine(Path.GetTempPath(), "dalnevo-tests");
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "dalnevo-tests-" + Guid.NewGuid().ToString("N"));
         private readonly Dictionary<string, string> cookies = new Dictionary<string, string>();
         private readonly HttpSessionStateContainer session = new HttpSessionStateContainer("s", new SessionStateItemCollection(),
             new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false);

@@ -410,10 +410,10 @@ namespace dalnevo.Controllers
                         }
                         else
                         {
-                            FormsAuthentication.SetAuthCookie("torvevo", false);
+                            FormsAuthentication.SetAuthCookie("siteadmin", false);
                             Log.Txt.add(model.userAc + "从IP" + Request.UserHostAddress + "登录了后台");
                             Html.setCookie("userId", LoginUser.Id.ToString());
-                            return RedirectToAction("pelvonix", "Admin");
+                            return RedirectToAction("ilynn", "Admin");
                         }
                     }
                 }
