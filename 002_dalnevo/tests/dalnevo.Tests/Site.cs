@@ -95,6 +95,16 @@ namespace dalnevo.Tests
             return inv.Result;
         }
 
+        /// <summary>Runs a handler on path?query as the host would; returns what it wrote.</summary>
+        public string Handle(IHttpHandler handler, string path, string query)
+        {
+            HttpContext ctx = Begin(this, "GET", path, query, null, null);
+            handler.ProcessRequest(ctx);
+            ctx.Response.Flush();
+            End(ctx);
+            return Output;
+        }
+
         /// <summary>The route values that the site's routes give a URL path.</summary>
         public RouteValueDictionary Route(string path)
         {
