@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Builds dalnevo and starts it on http://127.0.0.1:$PORT/ (fastcgi-mono-server4 behind nginx),
-# with the QQ sign-in stand-in (stubs/QqStub) on 127.0.0.1:8081.
+# with the QQ sign-in stand-in (stubs/QqStub) on 127.0.0.1:$QQ (8081).
 # `bash start.sh stop` stops all three.
 set -e
 top=$(cd "$(dirname "$0")" && pwd)
@@ -47,7 +47,7 @@ CONF
 nohup fastcgi-mono-server4 /applications=/:"$web"/ /socket=tcp:127.0.0.1:$FCGI > "$run/mono.log" 2>&1 &
 echo $! > "$run/mono.pid"
 nohup nginx -c "$run/nginx.conf" > /dev/null 2>&1 &
-nohup mono "$top/stubs/QqStub/bin/QqStub.exe" http://127.0.0.1:8081/ > "$run/qq.log" 2>&1 &
+nohup mono "$top/stubs/QqStub/bin/QqStub.exe" http://127.0.0.1:$QQ/ > "$run/qq.log" 2>&1 &
 echo $! > "$run/qq.pid"
 for i in $(seq 60); do
   [ "$(curl -s -o /dev/null -w "%{http_code}" "http://127.0.0.1:$PORT/")" != 502 ] && break

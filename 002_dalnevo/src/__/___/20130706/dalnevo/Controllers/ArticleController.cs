@@ -180,7 +180,7 @@ namespace dalnevo.Controllers
             }
             else
             {
-                return RedirectToAction("Login", "Home");
+                return RedirectToAction("Login", "Account");
             }
         }
         public ActionResult imgCut(int Id,string w,string h) {
