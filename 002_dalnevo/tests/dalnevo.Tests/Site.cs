@@ -44,7 +44,6 @@ namespace dalnevo.Tests
             AppDomain.CurrentDomain.SetData("DataDirectory", Root + "/App_Data");
             Begin(new Site(), "GET", "/", "", null, null);
             Setting(ConfigurationManager.ConnectionStrings, typeof(ConfigurationElement)).Add(new ConnectionStringSettings("dalnevo", "Data Source=|DataDirectory|dalnevo.db"));
-            Setting(ConfigurationManager.AppSettings, typeof(NameObjectCollectionBase))["qqServer"] = "http://127.0.0.1:8091/";
             MethodInfo start = typeof(MvcApplication).GetMethod("Application_Start", BindingFlags.NonPublic | BindingFlags.Instance);
             try { start.Invoke(new MvcApplication(), null); }
             catch (TargetInvocationException)
@@ -130,7 +129,7 @@ namespace dalnevo.Tests
 
         public void Captcha(string code)
         {
-            session["Logon"] = code;
+            ((IHttpSessionState)session)["Logon"] = code;
         }
 
         public int NewUser(string name, string pwd, int type = 0)
@@ -153,6 +152,8 @@ namespace dalnevo.Tests
             ctx.User = new GenericPrincipal(new GenericIdentity(site.User ?? ""), new string[0]);
             ctx.Items["output"] = output;
             HttpContext.Current = ctx;
+            // Mono keeps appSettings per request path.
+            Setting(ConfigurationManager.AppSettings, typeof(NameObjectCollectionBase))["qqServer"] = "http://127.0.0.1:8091/";
             return ctx;
         }
 

@@ -726,7 +726,7 @@ namespace dalnevo.Controllers
             try
             {
                 Model.follow myf = _followDAL.getByUserId(Id);
-                string[] f = myf.followMe.Split(',');
+                string[] f = myf.followMe.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 return Content(f.Count().ToString());
             }
             catch

@@ -474,7 +474,7 @@ namespace dalnevo.Controllers
                         Html.setCookie("userId", LoginUser.Id.ToString());
                         try
                         {
-                            if (string.IsNullOrWhiteSpace(Html.readCookie("from"))) return RedirectToAction("set", "Account");//重定向
+                            if (string.IsNullOrWhiteSpace(Html.readCookie("from"))) return RedirectToAction("Set", "Account");//重定向
 
 
                             string from = Html.readCookie("from");
@@ -484,12 +484,12 @@ namespace dalnevo.Controllers
                             }
                             else
                             {
-                                return RedirectToAction("set", "Account");
+                                return RedirectToAction("Set", "Account");
                             }
                         }
                         catch
                         {
-                            return RedirectToAction("set", "Account");
+                            return RedirectToAction("Set", "Account");
                         }
                     }
                 }
@@ -567,12 +567,12 @@ namespace dalnevo.Controllers
                             }
                             else
                             {
-                                return RedirectToAction("set", "Account");
+                                return RedirectToAction("Set", "Account");
                             }
                         }
                         catch
                         {
-                            return RedirectToAction("set", "Account");
+                            return RedirectToAction("Set", "Account");
                         }
 
                        
@@ -623,12 +623,13 @@ namespace dalnevo.Controllers
         public ActionResult qqLogin(string code)
         {
             if (string.IsNullOrEmpty(code)) return RedirectToAction("Index", "Home");
+            string qqServer = System.Configuration.ConfigurationManager.AppSettings["qqServer"];
 
-            string httpUrl = "https://graph.qq.com/oauth2.0/token?grant_type=authorization_code&client_id=YOUR_QQ_APP_ID&redirect_uri=" + Server.UrlEncode("http://www.picture-site.example/Account/qqLogin/") + "&client_secret=YOUR_QQ_APP_SECRET&code=" + code;
+            string httpUrl = qqServer + "oauth2.0/token?grant_type=authorization_code&client_id=YOUR_QQ_APP_ID&redirect_uri=" + Server.UrlEncode("http://www.picture-site.example/Account/qqLogin/") + "&client_secret=YOUR_QQ_APP_SECRET&code=" + code;
 
             string getUrl = Html.getUrlResponseStr(httpUrl);
 
-            string oauthRes = Html.getUrlResponseStr("https://graph.qq.com/oauth2.0/me?" + getUrl);
+            string oauthRes = Html.getUrlResponseStr(qqServer + "oauth2.0/me?" + getUrl);
 
            
 
@@ -654,13 +655,13 @@ namespace dalnevo.Controllers
                 }
                 catch (Exception ex)
                 {
-                    return Content("<script>alert('QQ登陆失败,信息为" + ex.Message + "！');window.location.href='/Account/login';</script>");
+                    return Content("<script>alert('QQ登陆失败,信息为" + ex.Message + "！');window.location.href='/Account/Login';</script>");
                 }
             }
             #endregion
 
             //获取用户信息
-            string userInfo = Html.getUrlResponseStr("https://graph.qq.com/user/get_user_info?"+ getUrl + "&oauth_consumer_key=YOUR_QQ_APP_ID&openid=" + openid);
+            string userInfo = Html.getUrlResponseStr(qqServer + "user/get_user_info?"+ getUrl + "&oauth_consumer_key=YOUR_QQ_APP_ID&openid=" + openid);
             
 
             #region 设置OpenId并获取用户信息
@@ -700,7 +701,7 @@ namespace dalnevo.Controllers
                         }
                         catch (Exception ex1)
                         {
-                            return Content("<script>alert('QQ登陆失败,信息为" + ex1.Message + "！');window.location.href='/Account/login';</script>");
+                            return Content("<script>alert('QQ登陆失败,信息为" + ex1.Message + "！');window.location.href='/Account/Login';</script>");
                         }
 
                         //其他属性
@@ -733,11 +734,11 @@ namespace dalnevo.Controllers
 
                         if (from.IndexOf(".jpg") < 0 && from.IndexOf(".gif") < 0 && from.IndexOf(".jpeg") < 0 && from.IndexOf(".png") < 0)
                         {
-                            return RedirectToAction("set", "Account");
+                            return RedirectToAction("Set", "Account");
                         }
                         else
                         {
-                            return RedirectToAction("Index", "collect", new { url = from });
+                            return RedirectToAction("collect", "Home", new { img = from });
                         }
                         
                     }
@@ -763,17 +764,17 @@ namespace dalnevo.Controllers
                                 }
                                 else
                                 {
-                                    return RedirectToAction("set", "Account");
+                                    return RedirectToAction("Set", "Account");
                                 }
                             }
                             else
                             {
-                                return RedirectToAction("Index", "collect", new { url = from });
+                                return RedirectToAction("collect", "Home", new { img = from });
                             }
                         }
                         catch
                         {
-                            return RedirectToAction("set", "Account");
+                            return RedirectToAction("Set", "Account");
                         }
                         
                     }
@@ -782,7 +783,7 @@ namespace dalnevo.Controllers
                 }
                 catch (Exception e1)
                 {
-                    return Content("<script>alert('QQ登陆失败,信息为" + e1.Message + "！');window.location.href='/Account/login';</script>");
+                    return Content("<script>alert('QQ登陆失败,信息为" + e1.Message + "！');window.location.href='/Account/Login';</script>");
                 }
             }
             #endregion
