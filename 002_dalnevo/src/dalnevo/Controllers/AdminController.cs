@@ -177,6 +177,7 @@ namespace dalnevo.Controllers
         /// 添加文章
         /// </summary>
         /// <returns></returns>
+        [ValidateInput(false)]
         public ActionResult exAddArticle(articleModel a)
         {
 
@@ -287,6 +288,7 @@ namespace dalnevo.Controllers
 
         }
 
+        [ValidateInput(false)]
         public ActionResult exUpdateArticle(articleModel a)
         {
             article m = _articleDAL.getById(a.Id);
