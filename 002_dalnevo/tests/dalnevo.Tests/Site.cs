@@ -127,11 +127,6 @@ namespace dalnevo.Tests
             return ((ViewResultBase)r).ViewData[key];
         }
 
-        public void Captcha(string code)
-        {
-            ((IHttpSessionState)session)["Logon"] = code;
-        }
-
         public int NewUser(string name, string pwd, int type = 0)
         {
             return Dal<IService.IuserInfo>().insert(new Model.userInfo { userName = name, userMail = name + "@mail.test", userPassword = TextHelper.Html.MD5(pwd), userType = type });
