@@ -24,8 +24,7 @@ namespace dalnevo.Tests
 
         private string Login(string who, string pwd, bool ok = true)
         {
-            site.Run("Account", "Vcode", "id=Logon");
-            string code = ok ? (string)HttpContext.Current.Session["Logon"] : "x";
+            string code = ok ? site.Captcha() : "x";
             ActionResult r = site.Run("Account", "checkAdminLogin", "", "userAc=" + who + "@mail.test&userPwd=" + pwd + "&userYZM=" + code);
             return r is ContentResult ? Site.Content(r) : To(r);
         }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
-using System.Web;
 using System.Web.Mvc;
 using IService;
 using Model;
@@ -13,12 +12,6 @@ namespace dalnevo.Tests
     public class MemberTests
     {
         private readonly Site site = new Site();
-
-        private string Code() // the code that the captcha image shows
-        {
-            Account("Vcode", "id=Logon");
-            return (string)HttpContext.Current.Session["Logon"];
-        }
 
         private string Text(string c, string a, string q = "") { return Site.Content(site.Run(c, a, q)); }
 
@@ -44,7 +37,7 @@ namespace dalnevo.Tests
         [Fact]
         public void RegisterLogsIn()
         {
-            Assert.Equal("Set", Go(Account("RegSubmit", "", "userAc=ann@x.test&userNetName=ann&userpwd=pw&yzm=" + Code()), "action"));
+            Assert.Equal("Set", Go(Account("RegSubmit", "", "userAc=ann@x.test&userNetName=ann&userpwd=pw&yzm=" + site.Captcha()), "action"));
             Assert.Equal("ann", Site.Model<userInfo>(Account("sLogin")).userName);
             Assert.Equal(new[] { "1", "1", "0", "3" }, new[] { Text("Account", "checkUserMail", "userMail=ann@x.test"), Text("Account", "checkUserNetName", "userNetName=ann"),
                 Text("Account", "checkUserMail", "userMail=b"), Text("Account", "checkUserNetName") });
@@ -54,7 +47,7 @@ namespace dalnevo.Tests
         public void RegisterRefusals()
         {
             site.NewUser("ann", "pw");
-            string c = Code();
+            string c = site.Captcha();
             foreach (string t in new[] { "userAc=ann@mail.test&userNetName=new", "userAc=new@x.test&userNetName=ann" })
                 Assert.Equal("重复注册的帐号或昵称！", Alert("RegSubmit", t + "&userpwd=pw&yzm=" + c));
             Assert.StartsWith("验证码输入错误", Alert("RegSubmit", "userAc=new@x.test&userNetName=new&userpwd=pw&yzm=X"));
@@ -67,7 +60,7 @@ namespace dalnevo.Tests
         public void LogInAndOut()
         {
             int id = site.NewUser("ann", "pw");
-            string c = Code();
+            string c = site.Captcha();
             Assert.Equal("用户名或密码错误！", Alert("checkUserLogin", "UserAc=ann@mail.test&userPassword=bad&yzm=" + c));
             Assert.Equal("验证码输入错误！", Alert("checkUserLogin", "UserAc=ann@mail.test&userPassword=pw&yzm=X"));
             Assert.Equal("登录信息输入错误！", Alert("checkUserLogin", "UserAc=ann@mail.test&yzm=" + c));

@@ -127,6 +127,13 @@ namespace dalnevo.Tests
             return ((ViewResultBase)r).ViewData[key];
         }
 
+        /// <summary>Loads the captcha image as the login pages do; returns the code it shows.</summary>
+        public string Captcha()
+        {
+            Run("Account", "Vcode", "id=Logon");
+            return (string)HttpContext.Current.Session["Logon"];
+        }
+
         public int NewUser(string name, string pwd, int type = 0)
         {
             return Dal<IService.IuserInfo>().insert(new Model.userInfo { userName = name, userMail = name + "@mail.test", userPassword = TextHelper.Html.MD5(pwd), userType = type });
