@@ -5,6 +5,7 @@ using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
+using System.Web.Security;
 
 namespace TextHelper
 {
@@ -19,16 +20,18 @@ namespace TextHelper
             return Regex.Replace(text, "<[^>]*(>|$)", "");
         }
 
-        /// <summary>Reads a cookie; throws when there is no such cookie.</summary>
+        /// <summary>Reads a cookie that setCookie wrote; throws when there is no such cookie, or it was not sealed here under that name.</summary>
         public static string readCookie(string name)
         {
-            return HttpUtility.UrlDecode(HttpContext.Current.Request.Cookies[name].Value);
+            FormsAuthenticationTicket ticket = FormsAuthentication.Decrypt(HttpContext.Current.Request.Cookies[name].Value);
+            if (ticket.Name != name) throw new HttpException(400, name);
+            return ticket.UserData;
         }
 
-        /// <summary>Adds a cookie for the whole site.</summary>
+        /// <summary>Adds a cookie for the whole site, its value sealed with the site's machine key so that the browser can't change it.</summary>
         public static void setCookie(string name, string value)
         {
-            HttpCookie cookie = new HttpCookie(name, HttpUtility.UrlEncode(value));
+            HttpCookie cookie = new HttpCookie(name, FormsAuthentication.Encrypt(new FormsAuthenticationTicket(1, name, DateTime.Now, DateTime.Now, false, value)));
             cookie.Path = "/";
             HttpContext.Current.Response.Cookies.Add(cookie);
         }

@@ -9,13 +9,13 @@ namespace TextHelper
 {
     public static class ImageHelper
     {
-        /// <summary>Lowercase extension with the dot, ".jpg" when none.</summary>
+        /// <summary>Lowercase image extension with the dot (.jpg .jpeg .png .gif .bmp), ".jpg" for any other or none.</summary>
         public static string getEx(string path)
         {
             int q = path.IndexOf('?');
             if (q >= 0) path = path.Substring(0, q);
             string ex = Path.GetExtension(path).ToLower();
-            return ex == "" ? ".jpg" : ex;
+            return ex == ".jpeg" || ex == ".png" || ex == ".gif" || ex == ".bmp" ? ex : ".jpg";
         }
 
         /// <summary>Saves a JPEG thumbnail: "W" keeps the ratio at the given width, "Cut" crops to width x height.</summary>

@@ -22,10 +22,9 @@ namespace dalnevo.Tests
         private static T[] Of<T>(ActionResult r) { return Site.Model<IList<T>>(r).ToArray(); }
         private static string Read(string path) { return File.ReadAllText(Site.Root + path); }
 
-        private string Login(string who, string pwd, bool ok = true)
+        private string Login(string who, string pwd, string code = null)
         {
-            string code = ok ? site.Captcha() : "x";
-            ActionResult r = site.Run("Account", "checkAdminLogin", "", "userAc=" + who + "@mail.test&userPwd=" + pwd + "&userYZM=" + code);
+            ActionResult r = site.Run("Account", "checkAdminLogin", "", "userAc=" + who + "@mail.test&userPwd=" + pwd + "&userYZM=" + (code ?? site.Captcha()));
             return r is ContentResult ? Site.Content(r) : To(r);
         }
 
@@ -36,8 +35,9 @@ namespace dalnevo.Tests
             Site.Dal<IuserType>().insert(new userType { TypeName = "编辑" });
             site.NewUser("ed", "pw", 2);
             Assert.Contains("'编辑不允许登录", Login("ed", "pw"));
-            Assert.Contains("用户名或密码错误", Login("boss", "bad"));
-            Assert.Contains("验证码错误", Login("boss", "pw", false));
+            string used = site.Captcha();
+            Assert.Contains("用户名或密码错误", Login("boss", "bad", used));
+            Assert.Contains("验证码错误", Login("boss", "pw", used));
             Assert.Contains("输入数据不完整", Login("boss", ""));
             Assert.IsType<HttpUnauthorizedResult>(Run("ilynn"));
             Assert.Equal("ilynn", Login("boss", "pw"));
@@ -86,6 +86,8 @@ namespace dalnevo.Tests
             Run("delArticle", "Id=1");
             Run("delArticleList", "Id=2,3");
             Assert.Equal(10, Site.Dal<Iarticle>().getCount(""));
+            Run("exAddArticle", "", "articleTitle=plain&articleText=no+image");
+            Assert.Equal("", Site.Dal<Iarticle>().getAll(0, 1, "plain")[0].articleThumbnails);
         }
 
         [Fact]

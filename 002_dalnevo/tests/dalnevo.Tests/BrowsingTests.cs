@@ -42,6 +42,7 @@ namespace dalnevo.Tests
             Assert.Equal(new[] { "new-liked", "old-popular" }, List("/fengjing/"));
             Assert.Equal(new[] { "old-popular", "new-liked", "quiet" }, List("/fengjing/hot"));
             Assert.Equal(new[] { "new-liked", "quiet", "old-popular" }, List("/fengjing/new"));
+            Assert.Contains("href=\"/fengjing/hot\"", (string)Site.Data(site.Run("Home", "Index", "query=fengjing%3C+%22x"), "queryStr"));
         }
 
         [Fact]

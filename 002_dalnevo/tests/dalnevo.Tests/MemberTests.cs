@@ -62,9 +62,9 @@ namespace dalnevo.Tests
             int id = site.NewUser("ann", "pw");
             string c = site.Captcha();
             Assert.Equal("用户名或密码错误！", Alert("checkUserLogin", "UserAc=ann@mail.test&userPassword=bad&yzm=" + c));
-            Assert.Equal("验证码输入错误！", Alert("checkUserLogin", "UserAc=ann@mail.test&userPassword=pw&yzm=X"));
+            Assert.Equal("验证码输入错误！", Alert("checkUserLogin", "UserAc=ann@mail.test&userPassword=pw&yzm=" + c));
             Assert.Equal("登录信息输入错误！", Alert("checkUserLogin", "UserAc=ann@mail.test&yzm=" + c));
-            Assert.Equal("Set", Go(Account("checkUserLogin", "", "UserAc=ann@mail.test&userPassword=pw&yzm=" + c), "action"));
+            Assert.Equal("Set", Go(Account("checkUserLogin", "", "UserAc=ann@mail.test&userPassword=pw&yzm=" + site.Captcha()), "action"));
             Assert.Equal("member", Text("Account", "getUserSate"));
             Assert.Equal(id, Site.Model<userInfo>(Account("sLogin")).Id);
             Account("logout");

@@ -45,6 +45,9 @@ namespace dalnevo.Tests
             string pager = (string)Site.Data(site.Run("Home", "pagerTag", "tag=sea&qType=2&page=0"), "pager");
             Assert.Contains("href=\"/tag/sea/hot/page/1\"", pager);
             Assert.Equal("", Site.Data(site.Run("Home", "pagerTag", "tag=sea&qType=1&page=0"), "pager"));
+            for (int i = 0; i < 21; i++) Add("q" + i, "a\"b");
+            Assert.Contains("href=\"/tag/a%22b/new/page/1\"", (string)Site.Data(site.Run("Home", "pagerTag", "tag=a%22b&qType=0&page=0"), "pager"));
+            Assert.Contains("href=\"/tag/a%22b/hot\"", (string)Site.Data(site.Run("Home", "getListBytag", "tag=a%22b"), "queryStr"));
         }
 
         [Fact]
@@ -55,6 +58,8 @@ namespace dalnevo.Tests
             Assert.Equal(new[] { "blue sea" }, Titles(site.Run("Home", "search", "kw=sea")));
             Assert.Equal(new[] { "red sky" }, Titles(site.Run("Article", "rSearch", "kw=sky")));
             Assert.Contains("alert(", Site.Content(site.Run("Article", "rSearch", "kw=")));
+            for (int i = 0; i < 20; i++) Add("sea " + i, "");
+            Assert.Contains("href=\"/search?kw=sea%3c+%22x&page=1\"", (string)Site.Data(site.Run("Home", "pagerKw", "page=0&kw=sea%3C+%22x"), "pager"));
         }
 
         [Fact]
@@ -63,7 +68,7 @@ namespace dalnevo.Tests
             int cid = Site.Dal<IarticleCategory>().Insert(new articleCategory { categoryName = "风景", categoryEname = "fengjing" });
             int author = site.NewUser("ann", "pw");
             int older = Add("older", "", cat: cid);
-            int id = Add("this", "sky,sea", 7, cat: cid, author: author);
+            int id = Add("this", "sky,sea,a\"b", 7, cat: cid, author: author);
             int newer = Add("newer", "", cat: cid);
             var route = site.Route("/fengjing/" + id + ".html");
             Assert.Equal("getArticleById", route["action"]);
@@ -72,6 +77,7 @@ namespace dalnevo.Tests
             ActionResult page = site.Run("Home", "getArticleById", "Id=" + id);
             Assert.Equal(8, Site.Dal<Iarticle>().getById(id).Hits);
             Assert.Contains("href=\"/tag/sky\"", (string)Site.Data(page, "tagLink"));
+            Assert.Contains("href=\"/tag/a%22b\">#a&quot;b<", (string)Site.Data(page, "tagLink"));
             Assert.Contains("href=\"/fengjing\"", (string)Site.Data(page, "category"));
             Assert.Equal("ann", Site.Model<userInfo>(site.Run("Home", "showUser", "Id=" + author)).userName);
             string sx = (string)Site.Data(site.Run("Home", "getSX", "Id=" + id + "&categoryId=" + cid, child: true), "C");

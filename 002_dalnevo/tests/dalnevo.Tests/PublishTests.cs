@@ -38,20 +38,29 @@ namespace dalnevo.Tests
         [Fact]
         public void CollectSavesTheImageAndOpensPublish()
         {
-            Img("/src/far.png", 640, 480);
-            var r = (RedirectToRouteResult)site.Run("Home", "collect", "img=" + HttpUtility.UrlEncode(new Uri(Site.Root + "/src/far.png").AbsoluteUri));
-            string img = (string)r.RouteValues["img"];
-            Assert.Equal("pub", r.RouteValues["action"]);
-            Assert.StartsWith("/upload/" + DateTime.Now.ToString("yyyyMMdd") + "/", img);
-            Assert.Equal(new Size(640, 480), SizeOf(img));
-
-            Assert.Contains("请先登录", Site.Content(site.Run("Article", "pub", "img=" + img)));
+            string from = "img=" + HttpUtility.UrlEncode("http://127.0.0.1:8092/figure/1.jpg");
+            Assert.Equal("Login", ((RedirectToRouteResult)site.Run("Home", "collect", from)).RouteValues["action"]);
+            Assert.Contains("请先登录", Site.Content(site.Run("Article", "pub", "img=/upload/a.jpg")));
             Site.Dal<IarticleCategory>().Insert(new articleCategory { categoryName = "风景" });
             site.LogIn(site.NewUser("m", "pw"));
-            ActionResult pub = site.Run("Article", "pub", "img=" + img);
-            Assert.Equal(img, Site.Data(pub, "img"));
-            Assert.Contains((List<SelectListItem>)Site.Data(pub, "type2"), i => i.Text == "风景");
-            Assert.Equal("0", Site.Data(site.Run("Article", "pub", "img=http://x/a.png"), "img"));
+            Img("/src/far.png", 640, 480);
+            Assert.IsType<HttpNotFoundResult>(site.Run("Home", "collect", "img=" + HttpUtility.UrlEncode(new Uri(Site.Root + "/src/far.png").AbsoluteUri)));
+            var web = QqStub.Program.Start("http://127.0.0.1:8092/");
+            try
+            {
+                var r = (RedirectToRouteResult)site.Run("Home", "collect", from);
+                string img = (string)r.RouteValues["img"];
+                Assert.Equal("pub", r.RouteValues["action"]);
+                Assert.StartsWith("/upload/" + DateTime.Now.ToString("yyyyMMdd") + "/", img);
+                Assert.Equal(new Size(100, 100), SizeOf(img));
+                Assert.EndsWith(".jpg", (string)((RedirectToRouteResult)site.Run("Home", "collect", "img=http://127.0.0.1:8092/figure/1.aspx")).RouteValues["img"]);
+
+                ActionResult pub = site.Run("Article", "pub", "img=" + img);
+                Assert.Equal(img, Site.Data(pub, "img"));
+                Assert.Contains((List<SelectListItem>)Site.Data(pub, "type2"), i => i.Text == "风景");
+                Assert.Equal("0", Site.Data(site.Run("Article", "pub", "img=http://x/a.png"), "img"));
+            }
+            finally { web.Stop(); }
         }
 
         [Fact]
@@ -62,6 +71,9 @@ namespace dalnevo.Tests
             Assert.Equal(0, a.isShow);
             Assert.Equal("a,b", a.articleSummary);
             Assert.Equal(new Size(500, 400), SizeOf(a.articleThumbnails));
+            string content = Site.Content(site.Run("Article", "setContent", "pType=2&dess2=d$s,h,w$&imgs2=" + HttpUtility.UrlEncode("/a\"b.png$s,h,w$")));
+            Assert.Contains("href=\"/a&quot;b.png\"", content);
+            Assert.Contains("src=\"/a&quot;b.png\"", content);
         }
 
         [Fact]
@@ -70,8 +82,16 @@ namespace dalnevo.Tests
             var r = (RedirectToRouteResult)site.Run("Article", "rPost", "", "c_Title=x");
             Assert.Equal("Account", r.RouteValues["controller"]);
             Assert.Equal("Login", r.RouteValues["action"]);
+            int other = site.NewUser("other", "pw");
             site.LogIn(site.NewUser("p", "pw"));
             Assert.Contains("出错", Site.Content(site.Run("Article", "rPost", "", "c_Title=Gone&c_desption=a&c_keywords=1&c_Img=/upload/none.png")));
+            site.Run("Home", "setSate", "Id=" + other);
+            string img = Img("/upload/t/o.png", 10, 10);
+            foreach (string forged in new[] { other.ToString(), site.cookies["127.0.0.1To" + other] })
+            {
+                site.cookies["userId"] = forged;
+                Assert.Contains("出错", Site.Content(site.Run("Article", "rPost", "", "c_Title=Gone&c_desption=a&c_keywords=1&c_alldes=&c_Img=" + img)));
+            }
             Assert.Empty(Site.Dal<Iarticle>().getAll(0, 9, "Gone"));
         }
 
@@ -107,7 +127,9 @@ namespace dalnevo.Tests
             Assert.Equal("/upload/t/c100x100.png", rv);
             Assert.Equal(new Size(100, 100), SizeOf(rv));
             File.Delete(Site.Root + "/upload/t/c.png");
-            Assert.Equal(rv, Site.Data(site.Run("Article", "imgCut", "Id=" + id + "&w=100&h=100"), "rv"));
+            Assert.Equal(rv, Site.Data(site.Run("Article", "imgCut", "Id=" + id + "&w=0100&h=100"), "rv"));
+            foreach (string bad in new[] { "w=x&h=1", "w=0&h=1", "w=1&h=%2F..%2F1" })
+                Assert.IsType<HttpNotFoundResult>(site.Run("Article", "imgCut", "Id=" + id + "&" + bad));
         }
     }
 }

@@ -28,7 +28,7 @@ namespace dalnevo.Tests
     {
         public static readonly string Src = FindSrc();
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "dalnevo-tests-" + Guid.NewGuid().ToString("N"));
-        private readonly Dictionary<string, string> cookies = new Dictionary<string, string>();
+        public readonly Dictionary<string, string> cookies = new Dictionary<string, string>();
         private readonly HttpSessionStateContainer session = new HttpSessionStateContainer("s", new SessionStateItemCollection(),
             new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false);
         public string User;
@@ -143,7 +143,9 @@ namespace dalnevo.Tests
         public void LogIn(int userId, string name = "member")
         {
             User = name;
-            cookies["userId"] = userId.ToString();
+            HttpContext ctx = Begin(this, "GET", "/", "", null, null);
+            TextHelper.Html.setCookie("userId", userId.ToString());
+            End(ctx);
         }
 
         private static HttpContext Begin(Site site, string verb, string path, string query, byte[] body, string contentType)

@@ -149,7 +149,7 @@ namespace dalnevo.Controllers
         {
             string imgSrc = ImageHelper.GetImgUrl(Text, _siteInfoDAL.getById(1).siteUrl);
             if (imgSrc == "error!" || string.IsNullOrWhiteSpace(imgSrc))
-                return Text + "content is not has image!";
+                return "";
             else
                 return Html.imgServerCreateThumbnai(imgSrc);
         }

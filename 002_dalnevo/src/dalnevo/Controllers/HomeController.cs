@@ -149,7 +149,7 @@ namespace dalnevo.Controllers
             }
             else
             {
-                ViewData["queryStr"] = "<a class=\"" + (ipift == 1 ? "dq" : "none") + "\" href=\"/" + query + "\" title=\"浏览有一定欢迎程度的桌面壁纸\">推荐</a>\n<a class=\"" + (ipift == 2 ? "dq" : "none") + "\" href=\"/" + query + "/hot\" title=\"按热门排列浏览桌面壁纸\">热门</a>\n<a class=\"" + (ipift == 0 ? "dq" : "none") + "\" href=\"/" + query + "/new\" title=\"按最新发布时间浏览桌面壁纸\">最新</a>";
+                ViewData["queryStr"] = "<a class=\"" + (ipift == 1 ? "dq" : "none") + "\" href=\"/" + myAc.categoryEname + "\" title=\"浏览有一定欢迎程度的桌面壁纸\">推荐</a>\n<a class=\"" + (ipift == 2 ? "dq" : "none") + "\" href=\"/" + myAc.categoryEname + "/hot\" title=\"按热门排列浏览桌面壁纸\">热门</a>\n<a class=\"" + (ipift == 0 ? "dq" : "none") + "\" href=\"/" + myAc.categoryEname + "/new\" title=\"按最新发布时间浏览桌面壁纸\">最新</a>";
             }
             return View();
         }
@@ -189,7 +189,7 @@ namespace dalnevo.Controllers
             ViewData["page"] = page ?? 0;
             ViewData["qType"] = qt;
             ViewData["dqName"] = tag;
-            ViewData["queryStr"] = "<a class=\"" + (qt == 1 ? "dq" : "none") + "\" href=\"/tag/" + tag + "\" title=\"浏览有一定欢迎程度的桌面壁纸\">推荐</a>\n<a class=\"" + (qt == 2 ? "dq" : "none") + "\" href=\"/tag/" + tag + "/hot\" title=\"按热门排列浏览桌面壁纸\">热门</a>\n<a class=\"" + (qt == 0 ? "dq" : "none") + "\" href=\"/tag/" + tag + "/new\" title=\"按最新发布时间浏览桌面壁纸\">最新</a>";
+            ViewData["queryStr"] = "<a class=\"" + (qt == 1 ? "dq" : "none") + "\" href=\"/tag/" + Uri.EscapeDataString(tag) + "\" title=\"浏览有一定欢迎程度的桌面壁纸\">推荐</a>\n<a class=\"" + (qt == 2 ? "dq" : "none") + "\" href=\"/tag/" + Uri.EscapeDataString(tag) + "/hot\" title=\"按热门排列浏览桌面壁纸\">热门</a>\n<a class=\"" + (qt == 0 ? "dq" : "none") + "\" href=\"/tag/" + Uri.EscapeDataString(tag) + "/new\" title=\"按最新发布时间浏览桌面壁纸\">最新</a>";
             return View(myal);
         }
         /// <summary>
@@ -345,7 +345,7 @@ namespace dalnevo.Controllers
         public ActionResult pagerTag(int? page, string tag,int qType)
         {
             int count =  qType== 1 ? _articleDAL.getCountByTag(tag,200) : _articleDAL.getCountByTag(tag,0);
-            string myurl = "/tag/"+tag+"/";
+            string myurl = "/tag/"+Uri.EscapeDataString(tag)+"/";
             switch(qType)
             {
                 case 0:
@@ -370,7 +370,7 @@ namespace dalnevo.Controllers
         public ActionResult pagerKw(int? page, string kw)
         {
             int count = _articleDAL.getCount(Html.InputText(kw,50));
-            string myurl = "/search?kw=" + kw + "&page=";
+            string myurl = "/search?kw=" + HttpUtility.UrlEncode(kw) + "&page=";
             ViewData["pager"] = Html.fPage2(myurl, count, 20, page ?? 0, "");
             return PartialView();
         }
@@ -413,7 +413,7 @@ namespace dalnevo.Controllers
             string mytags="";
             foreach (var item in tags)
             {
-                mytags+=" <a href=\"/tag/"+item+"\">#"+item+"</a> ";
+                mytags+=" <a href=\"/tag/"+Uri.EscapeDataString(item)+"\">#"+HttpUtility.HtmlEncode(item)+"</a> ";
             }
             ViewData["tagLink"] = mytags;
 
@@ -671,6 +671,9 @@ namespace dalnevo.Controllers
         }
         public ActionResult collect(string img)
         {
+            if (!User.Identity.IsAuthenticated) return RedirectToAction("Login", "Account");
+            Uri uri;
+            if (!Uri.TryCreate(img, UriKind.Absolute, out uri) || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)) return new HttpNotFoundResult();
             string foldername = "/upload/";
             foldername += Html.foldername();
             Html.checkOrCreateFloder(foldername);

@@ -394,6 +394,7 @@ namespace dalnevo.Controllers
             {
                 if ((string)Session["Logon"] == model.userYZM)
                 {
+                    Session.Remove("Logon");
                     Model.userInfo LoginUser = _userInfoDAL.getLoginUser(Html.InputText(Html.InputText(model.userAc,100), 30), Html.MD5(model.userPwd));
 
                     if (string.IsNullOrWhiteSpace(LoginUser.userMail))
@@ -460,6 +461,7 @@ namespace dalnevo.Controllers
             {
                 if ((string)Session["Logon"] == model.yzm)
                 {
+                    Session.Remove("Logon");
                     Model.userInfo LoginUser = _userInfoDAL.getLoginUser(Html.InputText(model.UserAc,100), Html.MD5(model.userPassword));
 
                     if (LoginUser.Id == 0)

@@ -95,7 +95,7 @@ namespace dalnevo.Controllers
                 {
                     try
                     {
-                        _content += "<p style=\"text-align:center;\"><img onload=\"checkWidth(this);\" src=\"" + imgs[i] + "\" /></p><p style=\"text-align:center;\">" + Html.InputText(dess[i], 500) + "</p>";
+                        _content += "<p style=\"text-align:center;\"><img onload=\"checkWidth(this);\" src=\"" + HttpUtility.HtmlAttributeEncode(imgs[i]) + "\" /></p><p style=\"text-align:center;\">" + Html.InputText(dess[i], 500) + "</p>";
                     }
                     catch
                     {
@@ -110,7 +110,7 @@ namespace dalnevo.Controllers
                     try
                     {
                         if (cc == 1 || cc % 2 != 0) _content += "<p style=\"text-align:center;\">";
-                        _content += "<img onload=\"checkWidth(this);\" src=\"" + imgs[i] + "\" />&nbsp;";
+                        _content += "<img onload=\"checkWidth(this);\" src=\"" + HttpUtility.HtmlAttributeEncode(imgs[i]) + "\" />&nbsp;";
                         if (cc % 2 == 0) _content += "</p>";
                         _content = _content.Replace("&nbsp;</p>", "</p>");
                     }
@@ -126,7 +126,7 @@ namespace dalnevo.Controllers
                 {
                     try
                     {
-                        _content += "<p style=\"text-align:center;\"><a href=\"" + imgs[i] + "\" target=\"_blank\"><img onload=\"checkWidth(this);\" style=\"width:550px;\" src=\"" + imgs[i] + "\" /></a></p><p style=\"text-align:center;\">" + Html.InputText(dess[i], 500) + "</p>";
+                        _content += "<p style=\"text-align:center;\"><a href=\"" + HttpUtility.HtmlAttributeEncode(imgs[i]) + "\" target=\"_blank\"><img onload=\"checkWidth(this);\" style=\"width:550px;\" src=\"" + HttpUtility.HtmlAttributeEncode(imgs[i]) + "\" /></a></p><p style=\"text-align:center;\">" + Html.InputText(dess[i], 500) + "</p>";
                     }
                     catch
                     {
@@ -185,12 +185,14 @@ namespace dalnevo.Controllers
         }
         public ActionResult imgCut(int Id,string w,string h) {
             string imgPath = _articleDAL.getById(Id).articleFrom;
-            string rv = imgPath.Replace(".", w + "x" + h + ".");
+            int iw, ih;
+            if (!int.TryParse(w, out iw) || !int.TryParse(h, out ih) || iw < 1 || ih < 1) return new HttpNotFoundResult();
+            string rv = imgPath.Replace(".", iw + "x" + ih + ".");
             ViewData["rv"] = rv;
             if (System.IO.File.Exists(Server.MapPath(rv))) return View();
             try
             {
-                ImageHelper.MakeThumbnail(Server.MapPath(imgPath), Server.MapPath(rv), int.Parse(w), int.Parse(h),"Cut");
+                ImageHelper.MakeThumbnail(Server.MapPath(imgPath), Server.MapPath(rv), iw, ih,"Cut");
                 ViewData["rv"] = rv;
             }
             catch (Exception e)
