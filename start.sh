@@ -4,7 +4,7 @@
 # `bash start.sh stop` stops all three.
 set -e
 top=$(cd "$(dirname "$0")" && pwd)
-web=$top/002_dalnevo/src
+web=$top/dalnevo
 run=$top/.run
 PORT=${PORT:-8080}
 FCGI=${FCGI:-9000}

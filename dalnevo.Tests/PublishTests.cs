@@ -111,11 +111,11 @@ namespace dalnevo.Tests
         public void HandlerThumbnailsUploadsOnly()
         {
             var h = new dalnevo.ashx.getThumbnai();
-            string path = site.Handle(h, "/dalnevo/ashx/getThumbnai.ashx", "img=" + Img("/upload/t/h.png", 400, 100));
+            string path = site.Handle(h, "/ashx/getThumbnai.ashx", "img=" + Img("/upload/t/h.png", 400, 100));
             Assert.Equal(new Size(200, 50), SizeOf(path));
             Img("/App_Data/h.png", 400, 100);
             foreach (string bad in new[] { "/App_Data/h.png", "/upload/../App_Data/h.png" })
-                Assert.Equal("img", site.Handle(h, "/dalnevo/ashx/getThumbnai.ashx", "img=" + bad));
+                Assert.Equal("img", site.Handle(h, "/ashx/getThumbnai.ashx", "img=" + bad));
         }
 
         [Fact]

@@ -26,7 +26,7 @@ namespace dalnevo.Tests
     /// </summary>
     public class Site
     {
-        public static readonly string Src = FindSrc();
+        public static readonly string WebRoot = FindWebRoot();
         public static readonly string Root = Path.Combine(Path.GetTempPath(), "dalnevo-tests-" + Guid.NewGuid().ToString("N"));
         public readonly Dictionary<string, string> cookies = new Dictionary<string, string>();
         private readonly HttpSessionStateContainer session = new HttpSessionStateContainer("s", new SessionStateItemCollection(),
@@ -38,7 +38,7 @@ namespace dalnevo.Tests
         static Site()
         {
             Directory.CreateDirectory(Root + "/App_Data");
-            CopyDir(Src + "/style", Root + "/style");
+            CopyDir(WebRoot + "/style", Root + "/style");
             AppDomain.CurrentDomain.SetData(".appPath", Root + "/");
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
             AppDomain.CurrentDomain.SetData("DataDirectory", Root + "/App_Data");
@@ -61,7 +61,7 @@ namespace dalnevo.Tests
             {
                 c.Open();
                 SqliteCommand cmd = c.CreateCommand();
-                cmd.CommandText = File.ReadAllText(Src + "/App_Data/schema.sql");
+                cmd.CommandText = File.ReadAllText(WebRoot + "/App_Data/schema.sql");
                 cmd.ExecuteNonQuery();
             }
             new CacheService.CacheHelper().Delete("tags");
@@ -174,9 +174,9 @@ namespace dalnevo.Tests
             }
         }
 
-        private static string FindSrc([CallerFilePath] string here = "")
+        private static string FindWebRoot([CallerFilePath] string here = "")
         {
-            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "../../src"));
+            return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(here), "../dalnevo"));
         }
 
         /// <summary>The host reads these from the site's Web.config; the test host has no config of the site's, so they are set here.</summary>
