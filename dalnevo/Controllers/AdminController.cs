@@ -73,7 +73,7 @@ namespace dalnevo.Controllers
         /// <returns></returns>
         public ActionResult exAddCategory(articleCategory o)
         {
-            int iRt = _articleCategoryDAL.Insert(o);
+            _articleCategoryDAL.Insert(o);
 
             return RedirectToAction("manageCategory");
         }
@@ -94,7 +94,7 @@ namespace dalnevo.Controllers
         /// <returns></returns>
         public ActionResult delCategory(int Id)
         {
-            int iRt = _articleCategoryDAL.del(Id);
+            _articleCategoryDAL.del(Id);
 
             return RedirectToAction("manageCategory");
         }
@@ -131,7 +131,7 @@ namespace dalnevo.Controllers
         /// <returns></returns>
         public ActionResult exEditCategory(articleCategory o)
         {
-            int iRt = _articleCategoryDAL.update(o);
+            _articleCategoryDAL.update(o);
             return RedirectToAction("manageCategory");
         }
 

@@ -170,7 +170,7 @@ namespace dalnevo.Controllers
                     _article.isTop = 0;
                     _article.states = 0;
                     _article.Hits = 10;
-                    int uidm = _articleDAL.insert(_article);
+                    _articleDAL.insert(_article);
                     return Content("<script>alert('文章发布成功！');window.location.href='/Account/Set';</script>");
                 }
                 catch (Exception e1)

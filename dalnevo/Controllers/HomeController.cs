@@ -202,8 +202,7 @@ namespace dalnevo.Controllers
         {
             ViewBag.Title = "壁纸搜索_桌面壁纸_高清图片";
             kw = Html.InputText(kw, 50);
-            IList<Model.article> myal = new List<Model.article>();
-            myal = _articleDAL.getAll(page ?? 0, 20, Html.InputText(kw,20));
+            IList<Model.article> myal = _articleDAL.getAll(page ?? 0, 20, Html.InputText(kw,20));
             ViewData["kw"] = kw;
             ViewData["page"] = page ?? 0;
             return View(myal);
@@ -223,8 +222,7 @@ namespace dalnevo.Controllers
         /// <returns></returns>
         public ActionResult getNav()
         {
-            IList<Model.siteNav> sn = new List<Model.siteNav>();
-            sn = _siteNavDAL.getAll();
+            IList<Model.siteNav> sn = _siteNavDAL.getAll();
             return PartialView(sn);
         }
         /// <summary>
@@ -552,7 +550,7 @@ namespace dalnevo.Controllers
             string cks = Request.UserHostAddress + "To" + Id.ToString();
             try
             {
-                string ck = Html.readCookie(cks);
+                Html.readCookie(cks);
                 return Content("-1");
             }
             catch
