@@ -142,14 +142,14 @@ namespace dalnevo.Controllers
             ViewData["qType"] = qType ?? 1;
             ViewData["cId"] = cid;
             ViewData["page"] = page ?? 0;
-            int ipift = qType ?? 1;
+            int qt = qType ?? 1;
             if (cid == 0)
             {
-                ViewData["queryStr"] = "<a class=\"" + (ipift == 1 ? "dq" : "none") + "\" href=\"http://" + Request.Url.Host.ToString() + "\" title=\"浏览有一定欢迎程度的桌面壁纸\">推荐</a>\n<a class=\"" + (ipift == 2 ? "dq" : "none") + "\" href=\"hot\" title=\"按热门排列浏览桌面壁纸\">热门</a>\n<a class=\"" + (ipift == 0 ? "dq" : "none") + "\" href=\"new\" title=\"按最新发布时间浏览桌面壁纸\">最新</a>";
+                ViewData["queryStr"] = "<a class=\"" + (qt == 1 ? "dq" : "none") + "\" href=\"http://" + Request.Url.Host.ToString() + "\" title=\"浏览有一定欢迎程度的桌面壁纸\">推荐</a>\n<a class=\"" + (qt == 2 ? "dq" : "none") + "\" href=\"hot\" title=\"按热门排列浏览桌面壁纸\">热门</a>\n<a class=\"" + (qt == 0 ? "dq" : "none") + "\" href=\"new\" title=\"按最新发布时间浏览桌面壁纸\">最新</a>";
             }
             else
             {
-                ViewData["queryStr"] = "<a class=\"" + (ipift == 1 ? "dq" : "none") + "\" href=\"/" + myAc.categoryEname + "\" title=\"浏览有一定欢迎程度的桌面壁纸\">推荐</a>\n<a class=\"" + (ipift == 2 ? "dq" : "none") + "\" href=\"/" + myAc.categoryEname + "/hot\" title=\"按热门排列浏览桌面壁纸\">热门</a>\n<a class=\"" + (ipift == 0 ? "dq" : "none") + "\" href=\"/" + myAc.categoryEname + "/new\" title=\"按最新发布时间浏览桌面壁纸\">最新</a>";
+                ViewData["queryStr"] = "<a class=\"" + (qt == 1 ? "dq" : "none") + "\" href=\"/" + myAc.categoryEname + "\" title=\"浏览有一定欢迎程度的桌面壁纸\">推荐</a>\n<a class=\"" + (qt == 2 ? "dq" : "none") + "\" href=\"/" + myAc.categoryEname + "/hot\" title=\"按热门排列浏览桌面壁纸\">热门</a>\n<a class=\"" + (qt == 0 ? "dq" : "none") + "\" href=\"/" + myAc.categoryEname + "/new\" title=\"按最新发布时间浏览桌面壁纸\">最新</a>";
             }
             return View();
         }
