@@ -280,8 +280,8 @@ namespace dalnevo.Controllers
             a.createTime = m.createTime;
             a.Hits = m.Hits;
             a.Id = m.Id;
-            a.isShow = (m.isShow == 1 ? 1 : 0) == 1 ? true : false;
-            a.isTop = (m.isTop == 1 ? 1 : 0) == 1 ? true : false;
+            a.isShow = m.isShow == 1;
+            a.isTop = m.isTop == 1;
             a.states = m.states;
 
             return View(a);
@@ -881,11 +881,11 @@ namespace dalnevo.Controllers
         public ActionResult createSitemap()
         {
             string str = "";
-            string count = _articleDAL.getqCount(0, 1, 0, 0).ToString();
+            int count = _articleDAL.getqCount(0, 1, 0, 0);
 
             string indexContent = "";
             IList<article> list = null;
-            int pageMax = (int)Math.Ceiling(double.Parse(count) / double.Parse(500.ToString()));
+            int pageMax = (int)Math.Ceiling(count / 500.0);
             for (int j = 0; j < pageMax; j++)//分出多个地图页
             {
                 list = _articleDAL.getTextList(j, 500, 0, 0, 1, 0, "id");

@@ -88,7 +88,7 @@ namespace dalnevo.Controllers
         public string setContent(string pType, string dess2, string imgs2) {
             string _content = "";
             string[] imgs = imgs2.Split(new string[] { "$s,h,w$" }, StringSplitOptions.None);
-            string[] dess = dess2.ToString().Split(new string[] { "$s,h,w$" }, StringSplitOptions.None);
+            string[] dess = dess2.Split(new string[] { "$s,h,w$" }, StringSplitOptions.None);
             if (pType == "0")
             {
                 for (int i = 0; i < imgs.Length - 1; i++)

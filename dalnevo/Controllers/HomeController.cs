@@ -145,7 +145,7 @@ namespace dalnevo.Controllers
             int qt = qType ?? 1;
             if (cid == 0)
             {
-                ViewData["queryStr"] = "<a class=\"" + (qt == 1 ? "dq" : "none") + "\" href=\"http://" + Request.Url.Host.ToString() + "\" title=\"浏览有一定欢迎程度的桌面壁纸\">推荐</a>\n<a class=\"" + (qt == 2 ? "dq" : "none") + "\" href=\"hot\" title=\"按热门排列浏览桌面壁纸\">热门</a>\n<a class=\"" + (qt == 0 ? "dq" : "none") + "\" href=\"new\" title=\"按最新发布时间浏览桌面壁纸\">最新</a>";
+                ViewData["queryStr"] = "<a class=\"" + (qt == 1 ? "dq" : "none") + "\" href=\"http://" + Request.Url.Host + "\" title=\"浏览有一定欢迎程度的桌面壁纸\">推荐</a>\n<a class=\"" + (qt == 2 ? "dq" : "none") + "\" href=\"hot\" title=\"按热门排列浏览桌面壁纸\">热门</a>\n<a class=\"" + (qt == 0 ? "dq" : "none") + "\" href=\"new\" title=\"按最新发布时间浏览桌面壁纸\">最新</a>";
             }
             else
             {
