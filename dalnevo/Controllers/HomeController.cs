@@ -325,7 +325,6 @@ namespace dalnevo.Controllers
         {
             int count = qType == 1 ? _articleDAL.getqCount(cId ?? 0, 1, 0, 200) : _articleDAL.getqCount(cId ?? 0, 1, 0, 0);
             string cidStr = _articleCategoryDAL.getById(cId ?? 0).categoryEname;
-            int myc = cId ?? 0;
             string myurl="/"+cidStr;
             if(qType==0)myurl+="/new";
             if(qType==2)myurl+="/hot";
