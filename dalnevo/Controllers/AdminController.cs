@@ -890,11 +890,11 @@ namespace dalnevo.Controllers
             {
                 list = _articleDAL.getTextList(j, 500, 0, 0, 1, 0, "id");
                 string arContent = "";
-                string arXMCContent = "";
+                string arXmlContent = "";
                 for (int i = 0; i < list.Count; i++)
                 {
                     arContent = arContent + "<li><a href=\"/" + list[i].articleFrom + "/" + list[i].Id + ".html\">" + Html.getTitleS(list[i].articleTitle) + "</a></li>";
-                    arXMCContent += "<url>\n<loc>http://www.photosite.example/" + list[i].articleFrom + "/" + list[i].Id + ".html</loc></url>\n";
+                    arXmlContent += "<url>\n<loc>http://www.photosite.example/" + list[i].articleFrom + "/" + list[i].Id + ".html</loc></url>\n";
                 }
                 indexContent += "<a href=\"/sitemap/" + j + ".html\">HTML地图页" + j + "</a>,";
                 indexContent += "<a href=\"/sitemap/" + j + ".xml\">XML地图页" + j + "</a>,";
@@ -907,9 +907,9 @@ namespace dalnevo.Controllers
                 //xml
 
 
-                arXMCContent = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<urlset xmlns=\"http://www.sitemaps.org/schemas/sitemap/0.9\">\n" + arXMCContent;
-                arXMCContent += "</urlset>";
-                str += Html.outputHTML(arXMCContent, "/sitemap/" + j + ".xml");
+                arXmlContent = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\n<urlset xmlns=\"http://www.sitemaps.org/schemas/sitemap/0.9\">\n" + arXmlContent;
+                arXmlContent += "</urlset>";
+                str += Html.outputHTML(arXmlContent, "/sitemap/" + j + ".xml");
                 str += "<br/>";
             }
             string[] ics = indexContent.Split(',');
