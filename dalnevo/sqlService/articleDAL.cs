@@ -8,8 +8,8 @@ namespace sqlService
     /// <summary>Articles (wallpapers) in the article table.</summary>
     public class articleDAL : IService.Iarticle
     {
-        const string Q = " WHERE (@p0=0 OR articleCategoryId=@p0) AND isShow=@p1 AND (@p2=0 OR articleAuthorId=@p2) AND Hits>=@p3";
-        const string T = " WHERE ','||articleSummary||',' LIKE '%,'||@p0||',%' AND Hits>=@p1 AND isShow=@p2";
+        const string ListWhere = " WHERE (@p0=0 OR articleCategoryId=@p0) AND isShow=@p1 AND (@p2=0 OR articleAuthorId=@p2) AND Hits>=@p3";
+        const string TagWhere = " WHERE ','||articleSummary||',' LIKE '%,'||@p0||',%' AND Hits>=@p1 AND isShow=@p2";
 
         static string Order(string order) { return order == "hits" ? " ORDER BY Hits DESC, Id DESC" : " ORDER BY Id DESC"; }
         static string Page(int page, int size) { return " LIMIT " + size + " OFFSET " + page * size; }
@@ -32,7 +32,7 @@ namespace sqlService
 
         public IList<article> getPicList(int page, int pageSize, int categoryId, int minHits, int isShow, int authorId, string order)
         {
-            return DbHelper.Query<article>("SELECT * FROM article" + Q + Order(order) + Page(page, pageSize), categoryId, isShow, authorId, minHits);
+            return DbHelper.Query<article>("SELECT * FROM article" + ListWhere + Order(order) + Page(page, pageSize), categoryId, isShow, authorId, minHits);
         }
 
         public IList<article> getTextList(int page, int pageSize, int categoryId, int minHits, int isShow, int authorId, string order)
@@ -42,17 +42,17 @@ namespace sqlService
 
         public int getqCount(int categoryId, int isShow, int authorId, int minHits)
         {
-            return Convert.ToInt32(DbHelper.Scalar("SELECT COUNT(*) FROM article" + Q, categoryId, isShow, authorId, minHits));
+            return Convert.ToInt32(DbHelper.Scalar("SELECT COUNT(*) FROM article" + ListWhere, categoryId, isShow, authorId, minHits));
         }
 
         public IList<article> getBytag(string tag, int page, int pageSize, int minHits, int isShow, string order)
         {
-            return DbHelper.Query<article>("SELECT * FROM article" + T + Order(order) + Page(page, pageSize), tag, minHits, isShow);
+            return DbHelper.Query<article>("SELECT * FROM article" + TagWhere + Order(order) + Page(page, pageSize), tag, minHits, isShow);
         }
 
         public int getCountByTag(string tag, int minHits)
         {
-            return Convert.ToInt32(DbHelper.Scalar("SELECT COUNT(*) FROM article" + T, tag, minHits, 1));
+            return Convert.ToInt32(DbHelper.Scalar("SELECT COUNT(*) FROM article" + TagWhere, tag, minHits, 1));
         }
 
         public string getTags()
