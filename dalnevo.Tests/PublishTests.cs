@@ -74,6 +74,8 @@ namespace dalnevo.Tests
             string content = Site.Content(site.Run("Article", "setContent", "pType=2&dess2=d$s,h,w$&imgs2=" + HttpUtility.UrlEncode("/a\"b.png$s,h,w$")));
             Assert.Contains("href=\"/a&quot;b.png\"", content);
             Assert.Contains("src=\"/a&quot;b.png\"", content);
+            content = Site.Content(site.Run("Article", "setContent", "pType=0&dess2=a&imgs2=" + HttpUtility.UrlEncode("/a.png$s,h,w$/b.png$s,h,w$")));
+            Assert.Contains("src=\"/b.png\"", content);
         }
 
         [Fact]
@@ -130,6 +132,7 @@ namespace dalnevo.Tests
             Assert.Equal(rv, Site.Data(site.Run("Article", "imgCut", "Id=" + id + "&w=0100&h=100"), "rv"));
             foreach (string bad in new[] { "w=x&h=1", "w=0&h=1", "w=1&h=%2F..%2F1" })
                 Assert.IsType<HttpNotFoundResult>(site.Run("Article", "imgCut", "Id=" + id + "&" + bad));
+            Assert.IsType<HttpNotFoundResult>(site.Run("Article", "imgCut", "Id=999&w=1&h=1"));
         }
     }
 }

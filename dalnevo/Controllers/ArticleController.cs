@@ -95,7 +95,7 @@ namespace dalnevo.Controllers
                 {
                     try
                     {
-                        _content += "<p style=\"text-align:center;\"><img onload=\"checkWidth(this);\" src=\"" + HttpUtility.HtmlAttributeEncode(imgs[i]) + "\" /></p><p style=\"text-align:center;\">" + Html.InputText(dess[i], 500) + "</p>";
+                        _content += "<p style=\"text-align:center;\"><img onload=\"checkWidth(this);\" src=\"" + HttpUtility.HtmlAttributeEncode(imgs[i]) + "\" /></p><p style=\"text-align:center;\">" + Html.InputText(i < dess.Length ? dess[i] : "", 500) + "</p>";
                     }
                     catch
                     {
@@ -126,7 +126,7 @@ namespace dalnevo.Controllers
                 {
                     try
                     {
-                        _content += "<p style=\"text-align:center;\"><a href=\"" + HttpUtility.HtmlAttributeEncode(imgs[i]) + "\" target=\"_blank\"><img onload=\"checkWidth(this);\" style=\"width:550px;\" src=\"" + HttpUtility.HtmlAttributeEncode(imgs[i]) + "\" /></a></p><p style=\"text-align:center;\">" + Html.InputText(dess[i], 500) + "</p>";
+                        _content += "<p style=\"text-align:center;\"><a href=\"" + HttpUtility.HtmlAttributeEncode(imgs[i]) + "\" target=\"_blank\"><img onload=\"checkWidth(this);\" style=\"width:550px;\" src=\"" + HttpUtility.HtmlAttributeEncode(imgs[i]) + "\" /></a></p><p style=\"text-align:center;\">" + Html.InputText(i < dess.Length ? dess[i] : "", 500) + "</p>";
                     }
                     catch
                     {
@@ -186,7 +186,7 @@ namespace dalnevo.Controllers
         public ActionResult imgCut(int Id,string w,string h) {
             string imgPath = _articleDAL.getById(Id).articleFrom;
             int iw, ih;
-            if (!int.TryParse(w, out iw) || !int.TryParse(h, out ih) || iw < 1 || ih < 1) return new HttpNotFoundResult();
+            if (string.IsNullOrEmpty(imgPath) || !int.TryParse(w, out iw) || !int.TryParse(h, out ih) || iw < 1 || ih < 1) return new HttpNotFoundResult();
             string rv = imgPath.Replace(".", iw + "x" + ih + ".");
             ViewData["rv"] = rv;
             if (System.IO.File.Exists(Server.MapPath(rv))) return View();
