@@ -40,6 +40,8 @@ namespace dalnevo.Tests
             Assert.Contains("验证码错误", Login("boss", "pw", used));
             Assert.Contains("输入数据不完整", Login("boss", ""));
             Assert.IsType<HttpUnauthorizedResult>(Run("ilynn"));
+            site.NewUser("the-chief-of-the-wallpaper-site", "pw", 1);
+            Assert.Equal("ilynn", Login("the-chief-of-the-wallpaper-site", "pw"));
             Assert.Equal("ilynn", Login("boss", "pw"));
             Assert.IsType<ViewResult>(Run("ilynn"));
             Assert.Equal("boss", Site.Data(site.Run("Account", "getLoginName"), "loginName"));
@@ -65,7 +67,7 @@ namespace dalnevo.Tests
             Run("exEditCategory", "", "Id=1&categoryName=%E9%A3%8E&categoryEname=fj");
             Assert.Equal(new[] { "c3", "c2", "风" }, Of<articleCategory>(Run("manageCategory")).Select(c => c.categoryName));
             Run("delCategory", "Id=3");
-            Run("delCategoryList", "Id=1,x,2");
+            Assert.Contains("有1项删除失败", Site.Content(Run("delCategoryList", "Id=1,x,2")));
             Assert.Empty(Site.Dal<IarticleCategory>().getAll());
         }
 

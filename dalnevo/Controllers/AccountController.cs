@@ -301,7 +301,7 @@ namespace dalnevo.Controllers
             {
                 int id = int.Parse(Html.readCookie("userId"));
                 Model.userInfo userinfo = _userInfoDAL.getById(id);
-                userinfo.userMail = Html.InputText(info.userMail,50);
+                userinfo.userMail = Html.InputText(info.userMail,100);
                 userinfo.userBrithday = Html.InputText(info.userBrithday,30);
                 userinfo.userSex = info.userSex;
                 userinfo.userQM = Html.InputText(info.userQM, 200);
@@ -395,7 +395,7 @@ namespace dalnevo.Controllers
                 if ((string)Session["Logon"] == model.userYZM)
                 {
                     Session.Remove("Logon");
-                    Model.userInfo LoginUser = _userInfoDAL.getLoginUser(Html.InputText(Html.InputText(model.userAc,100), 30), Html.MD5(model.userPwd));
+                    Model.userInfo LoginUser = _userInfoDAL.getLoginUser(Html.InputText(model.userAc,100), Html.MD5(model.userPwd));
 
                     if (string.IsNullOrWhiteSpace(LoginUser.userMail))
                     {
@@ -657,7 +657,7 @@ namespace dalnevo.Controllers
                 }
                 catch (Exception ex)
                 {
-                    return Content("<script>alert('QQ登陆失败,信息为" + ex.Message + "！');window.location.href='/Account/Login';</script>");
+                    return Content("<script>alert('QQ登陆失败,信息为" + HttpUtility.JavaScriptStringEncode(ex.Message) + "！');window.location.href='/Account/Login';</script>");
                 }
             }
             #endregion
@@ -689,7 +689,7 @@ namespace dalnevo.Controllers
                         }
                         else
                         {
-                            oLoginInfo.userName = info.nickname + "(" + DateTime.Now.ToString("yyyyMMddhhmmss") + ")";
+                            oLoginInfo.userName = info.nickname + "(" + DateTime.Now.ToString("yyyyMMddHHmmss") + ")";
                         }
 
                         //头像图片地址
@@ -703,7 +703,7 @@ namespace dalnevo.Controllers
                         }
                         catch (Exception ex1)
                         {
-                            return Content("<script>alert('QQ登陆失败,信息为" + ex1.Message + "！');window.location.href='/Account/Login';</script>");
+                            return Content("<script>alert('QQ登陆失败,信息为" + HttpUtility.JavaScriptStringEncode(ex1.Message) + "！');window.location.href='/Account/Login';</script>");
                         }
 
                         //其他属性
@@ -785,7 +785,7 @@ namespace dalnevo.Controllers
                 }
                 catch (Exception e1)
                 {
-                    return Content("<script>alert('QQ登陆失败,信息为" + e1.Message + "！');window.location.href='/Account/Login';</script>");
+                    return Content("<script>alert('QQ登陆失败,信息为" + HttpUtility.JavaScriptStringEncode(e1.Message) + "！');window.location.href='/Account/Login';</script>");
                 }
             }
             #endregion
