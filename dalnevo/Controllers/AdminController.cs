@@ -101,6 +101,7 @@ namespace dalnevo.Controllers
         public ActionResult delCategoryList(string Id)
         {
             string[] idList = Id.Split(',');
+            int failed = 0;
             for (int i = 0; i < idList.Length; i++)
             {
                 try
@@ -109,9 +110,11 @@ namespace dalnevo.Controllers
                 }
                 catch
                 {
+                    failed++;
                 }
             }
 
+            if (failed > 0) return Content("<script>alert('有" + failed + "项删除失败！');window.location.href='/Admin/manageCategory';</script>");
             return RedirectToAction("manageCategory");
         }
 
@@ -234,6 +237,7 @@ namespace dalnevo.Controllers
         public ActionResult delArticleList(string Id)
         {
             string[] idList = Id.Split(',');
+            int failed = 0;
             for (int i = 0; i < idList.Length; i++)
             {
                 try
@@ -242,8 +246,10 @@ namespace dalnevo.Controllers
                 }
                 catch
                 {
+                    failed++;
                 }
             }
+            if (failed > 0) return Content("<script>alert('有" + failed + "项删除失败！');window.location.href='/Admin/manageArticle';</script>");
             return RedirectToAction("manageArticle");
 
         }
@@ -344,6 +350,7 @@ namespace dalnevo.Controllers
         public ActionResult delComments(string Id)
         {
             string[] idList = Id.Split(',');
+            int failed = 0;
             for (int i = 0; i < idList.Length; i++)
             {
                 try
@@ -352,8 +359,10 @@ namespace dalnevo.Controllers
                 }
                 catch
                 {
+                    failed++;
                 }
             }
+            if (failed > 0) return Content("<script>alert('有" + failed + "项删除失败！');window.location.href='/Admin/manageComment';</script>");
             return RedirectToAction("manageComment");
         }
         /// <summary>
@@ -444,6 +453,7 @@ namespace dalnevo.Controllers
         public ActionResult delUserList(string Id)
         {
             string[] idList = Id.Split(',');
+            int failed = 0;
             for (int i = 0; i < idList.Length; i++)
             {
                 try
@@ -452,8 +462,10 @@ namespace dalnevo.Controllers
                 }
                 catch
                 {
+                    failed++;
                 }
             }
+            if (failed > 0) return Content("<script>alert('有" + failed + "项删除失败！');window.location.href='/Admin/manageUser';</script>");
             return RedirectToAction("manageUser");
         }
 
@@ -611,6 +623,7 @@ namespace dalnevo.Controllers
         public ActionResult delPageList(string Id)
         {
             string[] idList = Id.Split(',');
+            int failed = 0;
             for (int i = 0; i < idList.Length; i++)
             {
                 try
@@ -619,8 +632,10 @@ namespace dalnevo.Controllers
                 }
                 catch
                 {
+                    failed++;
                 }
             }
+            if (failed > 0) return Content("<script>alert('有" + failed + "项删除失败！');window.location.href='/Admin/managePage';</script>");
             return RedirectToAction("managePage");
 
         }
@@ -679,6 +694,7 @@ namespace dalnevo.Controllers
         public ActionResult delLinkList(string Id)
         {
             string[] idList = Id.Split(',');
+            int failed = 0;
             for (int i = 0; i < idList.Length; i++)
             {
                 try
@@ -687,8 +703,10 @@ namespace dalnevo.Controllers
                 }
                 catch
                 {
+                    failed++;
                 }
             }
+            if (failed > 0) return Content("<script>alert('有" + failed + "项删除失败！');window.location.href='/Admin/manageLink';</script>");
             return RedirectToAction("manageLink");
 
         }
@@ -747,6 +765,7 @@ namespace dalnevo.Controllers
         public ActionResult delNavList(string Id)
         {
             string[] idList = Id.Split(',');
+            int failed = 0;
             for (int i = 0; i < idList.Length; i++)
             {
                 try
@@ -755,8 +774,10 @@ namespace dalnevo.Controllers
                 }
                 catch
                 {
+                    failed++;
                 }
             }
+            if (failed > 0) return Content("<script>alert('有" + failed + "项删除失败！');window.location.href='/Admin/manageNav';</script>");
             return RedirectToAction("manageNav");
 
         }
