@@ -1,7 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Web.Mvc;
 using IService;
 using Model;
@@ -67,6 +70,8 @@ namespace dalnevo.Tests
             Assert.Equal("Set", Go(Account("checkUserLogin", "", "UserAc=ann@mail.test&userPassword=pw&yzm=" + site.Captcha()), "action"));
             Assert.Equal("member", Text("Account", "getUserSate"));
             Assert.Equal(id, Site.Model<userInfo>(Account("sLogin")).Id);
+            System.Web.HttpContext ctx = System.Web.HttpContext.Current;
+            Parallel.For(0, 100, i => { System.Web.HttpContext.Current = ctx; Log.Txt.add("at once " + i); });
             Account("logout");
             Assert.Equal("0", Text("Account", "getUserSate"));
             Assert.Equal(0, Site.Model<userInfo>(Account("sLogin")).Id);
@@ -95,6 +100,21 @@ namespace dalnevo.Tests
         }
 
         [Fact]
+        public void QqLoginReportsAnAnswerThatIsNotJson()
+        {
+            var web = new HttpListener();
+            web.Prefixes.Add("http://127.0.0.1:8091/");
+            web.Start();
+            new Thread(delegate ()
+            {
+                try { while (true) { var c = web.GetContext(); c.Response.OutputStream.Write(Encoding.UTF8.GetBytes("<html>busy</html>"), 0, 17); c.Response.Close(); } }
+                catch { }
+            }) { IsBackground = true }.Start();
+            try { Assert.Matches("^<script>alert\\('QQ登陆失败,信息为[^']+！'\\);window.location.href='/Account/Login';</script>$", Site.Content(Account("qqLogin", "code=1"))); }
+            finally { web.Stop(); }
+        }
+
+        [Fact]
         public void Profile()
         {
             int id = site.NewUser("ann", "pw");
@@ -104,9 +124,10 @@ namespace dalnevo.Tests
             ActionResult form = site.Run("Account", "setInfoForm", child: true);
             Assert.Equal("ann@mail.test", Site.Model<dalnevo.Models.setInfo>(form).userMail);
             Assert.Equal("数据填写不完整！", Alert("upSetInfo", "userMail=a@x.test&userBrithday=&userSex=1&userQM=hi"));
-            Assert.Equal("资料修改成功！", Alert("upSetInfo", "userMail=a@x.test&userBrithday=1990&userSex=1&userQM=hi"));
+            string mail = "a-long-address-for-the-wallpapers-of-ann@mail.example.test";
+            Assert.Equal("资料修改成功！", Alert("upSetInfo", "userMail=" + mail + "&userBrithday=1990&userSex=1&userQM=hi"));
             userInfo u = Site.Dal<IuserInfo>().getById(id);
-            Assert.Equal(new object[] { "a@x.test", "1990", 1, "hi" }, new object[] { u.userMail, u.userBrithday, u.userSex, u.userQM });
+            Assert.Equal(new object[] { mail, "1990", 1, "hi" }, new object[] { u.userMail, u.userBrithday, u.userSex, u.userQM });
         }
 
         [Fact]
