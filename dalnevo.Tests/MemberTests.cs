@@ -107,7 +107,7 @@ namespace dalnevo.Tests
             web.Start();
             new Thread(delegate ()
             {
-                try { while (true) { var c = web.GetContext(); c.Response.OutputStream.Write(Encoding.UTF8.GetBytes("<html>busy</html>"), 0, 17); c.Response.Close(); } }
+                try { while (true) { var c = web.GetContext(); byte[] b = Encoding.UTF8.GetBytes("<html>busy</html>"); c.Response.OutputStream.Write(b, 0, b.Length); c.Response.Close(); } }
                 catch { }
             }) { IsBackground = true }.Start();
             try { Assert.Matches("^<script>alert\\('QQ登陆失败,信息为[^']+！'\\);window.location.href='/Account/Login';</script>$", Site.Content(Account("qqLogin", "code=1"))); }
